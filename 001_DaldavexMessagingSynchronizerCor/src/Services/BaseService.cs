@@ -1,0 +1,19 @@
+using RestSharp;
+
+namespace Daldavex.Messaging.Synchronizer.Core.Services
+{
+    /// <summary>
+    /// Holds one RestClient per service; the Host setter changes the base host of that client.
+    /// </summary>
+    public class BaseService : IBaseService
+    {
+        protected readonly RestClient RestClient;
+
+        public BaseService(string host)
+        {
+            this.RestClient = new RestClient(host);
+        }
+
+        public string Host { set => this.RestClient.BaseHost = value; }
+    }
+}

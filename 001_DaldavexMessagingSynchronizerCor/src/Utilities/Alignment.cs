@@ -1,0 +1,11 @@
+namespace Daldavex.Messaging.Synchronizer.Core.Utilities
+{
+    /// <summary>
+    /// Left or right alignment.
+    /// </summary>
+    public enum Alignment
+    {
+        Left,
+        Right
+    }
+}
