@@ -128,13 +128,14 @@ namespace Daldavex.Messaging.Synchronizer.Core.Models
         }
 
         /// <summary>
-        /// A null list gives an empty list, never null; null entries stay null.
+        /// A null list gives an empty list, never null; null entries, such as group members that
+        /// are not users, are dropped.
         /// </summary>
         public static List<Subscriber> Normalize(List<Subscriber> subscribers)
         {
             if (subscribers != null)
             {
-                return subscribers.Select(Normalize).ToList();
+                return subscribers.Where(subscriber => subscriber != null).Select(Normalize).ToList();
             }
 
             return new List<Subscriber>();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Daldavex.Messaging.Synchronizer.Core.Engine;
+using static Daldavex.Messaging.Synchronizer.Core.Engine;
 using Daldavex.Messaging.Synchronizer.Core.Models;
 using Daldavex.Messaging.Synchronizer.Core.Reader;
 using Daldavex.Messaging.Synchronizer.Readers.LDAP.Models;
