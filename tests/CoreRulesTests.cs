@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Daldavex.Messaging.Synchronizer.Core;
 using Daldavex.Messaging.Synchronizer.Core.Models;
+using Daldavex.Messaging.Synchronizer.Core.Services;
 using Xunit;
 
 namespace Daldavex.Messaging.Synchronizer.Tests
@@ -24,6 +26,14 @@ namespace Daldavex.Messaging.Synchronizer.Tests
 
             File.Delete(file);
             Assert.Throws<FileNotFoundException>(() => SynchronizerSettings.BuildFromFile(file));
+        }
+
+        [Fact]
+        public async Task HostRepointsAService()
+        {
+            var settings = Platform.Settings(0);
+            var service = new AccountService("http://127.0.0.1:9") { Host = settings.Host };
+            Assert.NotNull((await service.AuthenticateAsync(settings.Username, settings.Password))?.Token);
         }
 
         [Fact]

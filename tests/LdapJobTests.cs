@@ -64,6 +64,18 @@ namespace Daldavex.Messaging.Synchronizer.Tests
             Assert.False(subscribers.ContainsKey("gone"));
             Assert.True(subscribers.ContainsKey("manual"));
             Assert.Equal(4, subscribers.Count);
+
+            // "manual" has no email; two readers share the directory, each removing nothing of the other's.
+            settings.ComparisonFields = new List<string> { "Email" };
+            var engine = new Engine(new AccountService(settings.Host), new SubscribersService(settings.Host), settings);
+            foreach (var filter in new[] { "(mail=*)", "(!(mail=*))" })
+            {
+                var readerSettings = LDAPSettings.BuildFromFile(Platform.Configuration("ldap-reader-settings.json"));
+                readerSettings.SearchFilter = $"(&(objectClass=person){filter})";
+                engine.RegisterReader(new LDAPReader(readerSettings));
+            }
+            await engine.SynchronizeSubscribersAsync();
+            Assert.Equal(4, (await Platform.BySystemIdAsync(service)).Count);
         }
 
         [Fact]

@@ -43,8 +43,9 @@ namespace Daldavex.Messaging.Synchronizer.Core
         public void RemoveReader(ISubscribersReader reader) { _activeReaders.Remove(reader); }
 
         public async Task SynchronizeSubscribersAsync() {
-            // Each reader is synchronized on its own, with a fresh sign-in and fetch each time.
-            // Each reader's list is compared against the whole server list.
+            // The readers' lists are joined and compared once against the whole server list, so
+            // one reader's pass does not remove the subscribers of another.
+            List<Subscriber> allSubscribers = new List<Subscriber>();
             foreach(var reader in _activeReaders) {
                 List<Subscriber> subscribers = await reader.QuerySubscribersAsync();
                 // Normalize before comparing, so matching and equality see the same form as later
@@ -57,7 +58,11 @@ namespace Daldavex.Messaging.Synchronizer.Core
                     Engine.Logger.WriteLine("");
                 }
 
-                await this.SynchronizeSubscribersAsync(subscribers);
+                allSubscribers.AddRange(subscribers);
+            }
+
+            if(_activeReaders.Count > 0) {
+                await this.SynchronizeSubscribersAsync(allSubscribers);
             }
         }
 

@@ -25,6 +25,11 @@ namespace Novell.Directory.Ldap
             _connection.Bind();
         }
 
+        public void StartTls()
+        {
+            _connection.SessionOptions.StartTransportLayerSecurity(null);
+        }
+
         public void Bind(string dn, string password)
         {
             _connection.AuthType = AuthType.Basic;

@@ -54,8 +54,8 @@ namespace Daldavex.Messaging.Synchronizer.Core.Models
             if (comparisonFields.Contains("Email"))
             {
                 // Email matching ignores case here, but Equals compares Email case-sensitively. A
-                // null Email on either side throws when the filter runs.
-                predicate = predicate.And(s => s.Email.ToLower() == subscriber.Email.ToLower());
+                // null Email counts as empty, as in Equals.
+                predicate = predicate.And(s => (s.Email ?? "").ToLower() == (subscriber.Email ?? "").ToLower());
             }
 
             return predicate;

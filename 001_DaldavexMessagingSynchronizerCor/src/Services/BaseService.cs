@@ -1,9 +1,10 @@
 using RestSharp;
+using System;
 
 namespace Daldavex.Messaging.Synchronizer.Core.Services
 {
     /// <summary>
-    /// Holds one RestClient per service; the Host setter changes the base host of that client.
+    /// Holds one RestClient per service; the Host setter changes the base address of that client.
     /// </summary>
     public class BaseService : IBaseService
     {
@@ -14,6 +15,6 @@ namespace Daldavex.Messaging.Synchronizer.Core.Services
             this.RestClient = new RestClient(host);
         }
 
-        public string Host { set => this.RestClient.BaseHost = value; }
+        public string Host { set => this.RestClient.BaseUrl = new Uri(value); }
     }
 }

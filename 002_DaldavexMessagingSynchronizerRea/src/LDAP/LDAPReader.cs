@@ -60,11 +60,21 @@ namespace Daldavex.Messaging.Synchronizer.Readers.LDAP
             Logger.WriteLine("| INFO | LDAPReader > InitializeReader > Connection success");
 
             // Both Username and Password must be set to bind; if either is empty the search runs
-            // on the unauthenticated connection.
+            // on the unauthenticated connection. The bind runs over TLS, and a failed one closes
+            // the connection.
             if (!string.IsNullOrEmpty(_settings.Username) && !string.IsNullOrEmpty(_settings.Password))
             {
                 Logger.WriteLine($"| INFO | LDAPReader > InitializeReader > Authenticating user {_settings.Username}...");
-                _ldapConnection.Bind(_settings.Username, _settings.Password);
+                try
+                {
+                    _ldapConnection.StartTls();
+                    _ldapConnection.Bind(_settings.Username, _settings.Password);
+                }
+                catch
+                {
+                    _ldapConnection.Disconnect();
+                    throw;
+                }
                 Logger.WriteLine("| INFO | LDAPReader > InitializeReader > Authentication success");
             }
         }
@@ -78,33 +88,37 @@ namespace Daldavex.Messaging.Synchronizer.Readers.LDAP
             var ldapSubscribers = new List<Core.Models.Subscriber>();
 
             Logger.WriteLine("| INFO | LDAPReader > QuerySubscribersAsync > Searching...");
-            var ldapSearchResults = 
-                _ldapConnection.Search(
-                    _settings.Path,
-                    LdapConnection.ScopeSub,
-                    _settings.SearchFilter,
-                    _settings.UserAttributes,
-                    false);
-            
-            Logger.WriteLine("| INFO | LDAPReader > QuerySubscribersAsync > Parsing result...");
-            while (ldapSearchResults.HasMore())
+            try
             {
-                // A failure on one entry is logged and skipped, so one bad entry does not abort
-                // the whole read.
-                try
+                var ldapSearchResults = 
+                    _ldapConnection.Search(
+                        _settings.Path,
+                        LdapConnection.ScopeSub,
+                        _settings.SearchFilter,
+                        _settings.UserAttributes,
+                        false);
+                
+                Logger.WriteLine("| INFO | LDAPReader > QuerySubscribersAsync > Parsing result...");
+                while (ldapSearchResults.HasMore())
                 {
-                    var ldapEntry = ldapSearchResults.Next();
-                    ldapSubscribers.Add(Subscriber.MakeOne(ldapEntry, _settings.Domain));
-                }
-                catch (LdapException ldapException)
-                {
-                    Logger.WriteLine($"| WARN | LDAPReader > QuerySubscribersAsync > Building subscriber > {ldapException.LdapErrorMessage}");
+                    // A failure on one entry is logged and skipped, so one bad entry does not abort
+                    // the whole read.
+                    try
+                    {
+                        var ldapEntry = ldapSearchResults.Next();
+                        ldapSubscribers.Add(Subscriber.MakeOne(ldapEntry, _settings.Domain));
+                    }
+                    catch (LdapException ldapException)
+                    {
+                        Logger.WriteLine($"| WARN | LDAPReader > QuerySubscribersAsync > Building subscriber > {ldapException.LdapErrorMessage}");
+                    }
                 }
             }
-
-            // Reached only when the loop ends normally; an exception from Search or HasMore leaves
-            // the connection open.
-            _ldapConnection.Disconnect();
+            finally
+            {
+                // The connection is closed also when Search or HasMore throws.
+                _ldapConnection.Disconnect();
+            }
                 
             Logger.WriteLine($"| INFO | LDAPReader > QuerySubscribersAsync > {ldapSubscribers.Count} subscribers found");
 
