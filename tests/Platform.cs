@@ -22,7 +22,7 @@ namespace Daldavex.Messaging.Synchronizer.Tests
     public static class Platform
     {
         public static string Configuration(string file) =>
-            Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../003_DaldavexMessagingSynchronizerRun/Configuration", file));
+            Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../Daldavex.Messaging.Synchronizer.Runner/Configuration", file));
 
         public static SynchronizerSettings Settings(short subscriptionMethod)
         {
