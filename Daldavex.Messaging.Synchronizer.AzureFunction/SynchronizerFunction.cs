@@ -24,13 +24,13 @@ namespace Daldavex.Messaging.Synchronizer.AzureFunction
 
             var engine = new Engine(new AccountService(settings.Host), new SubscribersService(settings.Host));
 
-            if (settings.SubscriptionMethod == 2)
+            if (settings.SubscriptionMethod == SynchronizerSettings.SubscriptionMethodOptions.AzureAd)
             {
                 engine.RegisterReader(new AzureADGraphReader());     
             } 
-            else if (settings.SubscriptionMethod == 3)
+            else if (settings.SubscriptionMethod == SynchronizerSettings.SubscriptionMethodOptions.Ldap)
             {
-                // Only values 2 and 3 register a reader; any other value runs synchronization with
+                // Only AzureAd and Ldap register a reader; any other value runs synchronization with
                 // no reader registered.
                 engine.RegisterReader(new LDAPReader());               
             }

@@ -102,7 +102,7 @@ namespace Daldavex.Messaging.Synchronizer.Core
                         if(
                             _settings.AllowRemoval
                             &&
-                            subs.SubscriptionMethod >= 2
+                            subs.SubscriptionMethod >= SubscriptionMethods.SynchronizerAzureAD
                         ) {
                             subscribersToDelete.Add(subs);
                         }

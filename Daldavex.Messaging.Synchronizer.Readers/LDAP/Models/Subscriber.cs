@@ -34,8 +34,7 @@ namespace Daldavex.Messaging.Synchronizer.Readers.LDAP.Models
             // The Guid(byte[]) constructor needs exactly 16 bytes.
             if (attributeName == "objectGUID" && ldapAttributeSet.ContainsKey(attributeName))
             {
-                var guid = new Guid(ldapAttributeSet.GetAttribute(attributeName).ByteValue);
-                return guid.ToString();
+                return new Guid(ldapAttributeSet.GetAttribute(attributeName).ByteValue).ToString();
             }
 
             return !ldapAttributeSet.ContainsKey(attributeName)
